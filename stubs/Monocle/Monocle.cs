@@ -86,11 +86,12 @@ namespace Monocle {
         public SortedSet<string> Textures { get; } = new SortedSet<string>(StringComparer.Ordinal);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<MTexture> GetAtlasSubtextures(string key) =>
-            Textures.Where(t => t.StartsWith(key, StringComparison.Ordinal) && t.Substring(key.Length).All(char.IsDigit))
-                .Select(t => new MTexture(t)).ToList();
+        public List<MTexture> GetAtlasSubtextures(string key) => Frames(key).Select(t => new MTexture(t)).ToList();
 
-        public bool HasAtlasSubtextures(string key) => GetAtlasSubtextures(key).Count > 0;
+        public bool HasAtlasSubtextures(string key) => Frames(key).Any();
+
+        private IEnumerable<string> Frames(string key) =>
+            Textures.Where(t => t.StartsWith(key, StringComparison.Ordinal) && t.Substring(key.Length).All(char.IsDigit));
     }
 
     public class Sprite {
