@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.CelesteNet;
@@ -11,9 +10,9 @@ using Xunit;
 
 namespace Eevee_Skinmod.Tests {
     public class CelesteNetTests {
-        private static Effect NetFx => (Effect) typeof(EeveeModule).GetField("FxEeveeNetGrading", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        private static Effect NetFx => ModRun.ModEffect("FxEeveeNetGrading");
 
-        private static TextMenu.Item Item(List<TextMenu.Item> items, string label) => items.First(i => i.Label == label);
+        private static TextMenu.Item Item(List<TextMenu.Item> items, string label) => ModRun.Item(items, label);
 
         private static void ChangePalette(List<TextMenu.Item> items) {
             TextMenu.Slider slider = (TextMenu.Slider) Item(items, "Palette");

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.Eevee_Skinmod;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +30,12 @@ namespace Eevee_Skinmod.Tests {
         }
 
         public void Dispose() => Host.Stop();
+
+        /// <summary>One of the module's private shaders, FxEeveeGrading or FxEeveeNetGrading.</summary>
+        public static Effect ModEffect(string name) =>
+            (Effect) typeof(EeveeModule).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        public static TextMenu.Item Item(List<TextMenu.Item> items, string label) => items.First(i => i.Label == label);
 
         private static string FindRoot() {
             string dir = AppContext.BaseDirectory;

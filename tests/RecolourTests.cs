@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.Eevee_Skinmod;
@@ -12,8 +11,7 @@ using Xunit;
 
 namespace Eevee_Skinmod.Tests {
     public class RecolourTests {
-        private static Effect ModFx =>
-            (Effect) typeof(EeveeModule).GetField("FxEeveeGrading", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        private static Effect ModFx => ModRun.ModEffect("FxEeveeGrading");
 
         // The cell in the 256x16 grade: row = green, block = blue, column = red.
         private static int At(Color c) => c.G / 17 * 256 + c.B / 17 * 16 + c.R / 17;

@@ -10,7 +10,7 @@ namespace Eevee_Skinmod.Tests {
     public class SpriteHookTests {
         private const string Ask = "[MADELINE left normal] Hello";
 
-        private static TextMenu.Item Item(ModRun run, string label) => Host.Items(run.Host.OpenMenu()).First(i => i.Label == label);
+        private static TextMenu.Item Item(ModRun run, string label) => ModRun.Item(Host.Items(run.Host.OpenMenu()), label);
 
         private static string Portrait() => ((FancyText.Portrait) FancyText.Parse(Ask).Nodes[0]).Sprite;
 
