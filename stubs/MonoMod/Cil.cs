@@ -9,7 +9,7 @@ using Mono.Cecil.Cil;
 using SRE = System.Reflection.Emit;
 
 namespace MonoMod.Cil {
-    public enum MoveType { Before, AfterLabel, After }
+    public enum MoveType { Before, After }
 
     public class ILContext {
         public delegate void Manipulator(ILContext il);
@@ -64,8 +64,6 @@ namespace MonoMod.Cil {
     }
 
     public class ILCursor {
-        bool takeLabels;
-
         public ILCursor(ILContext context) { Context = context; }
 
         public ILContext Context { get; }
@@ -78,7 +76,6 @@ namespace MonoMod.Cil {
                 while (j < predicates.Length && predicates[j](instrs[i + j])) j++;
                 if (j < predicates.Length) continue;
                 Index = moveType == MoveType.After ? i + j : i;
-                takeLabels = moveType == MoveType.AfterLabel;
                 return true;
             }
             return false;
@@ -92,12 +89,6 @@ namespace MonoMod.Cil {
         }
 
         ILCursor Insert(CodeInstruction ci, object operand) {
-            // AfterLabel: branches to the instruction at the cursor now land on the inserted code.
-            if (takeLabels && Index < Context.Instrs.Count && Context.codes.TryGetValue(Context.Instrs[Index], out CodeInstruction next)) {
-                ci.labels.AddRange(next.labels);
-                next.labels.Clear();
-            }
-            takeLabels = false;
             Context.Instrs.Insert(Index++, Context.Wrap(ci, operand));
             return this;
         }
