@@ -128,6 +128,10 @@ namespace Eevee_Skinmod.Tests {
             File.Delete(Path.Combine(dir, "b.yaml"));
             run.Host.OpenMenu();
             Assert.Equal(0, run.Settings.ExternalOpt);
+            File.Delete(Path.Combine(dir, "a.yaml"));
+            SkinPalette kept = run.Settings.fluff;
+            Host.Items(run.Host.OpenMenu()).First(i => i.Label == "Custom Dash").LeftPressed();
+            Assert.Same(kept, run.Settings.fluff);
             Directory.Delete(dir, true);
             run.Host.OpenMenu();
             Assert.Equal(0, run.Settings.Selection);

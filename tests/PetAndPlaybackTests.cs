@@ -42,10 +42,9 @@ namespace Eevee_Skinmod.Tests {
             tutorial.Render(new Vector2(10, 20), 1f);
             var drawn = Draw.SpriteBatch.Drawn;
             Assert.Equal(run.Settings.fluff.dash[0], drawn[0].Color);
-            Assert.Equal(new[] { "trail", "characters/player_playback/", "characters/player_playback/" }, drawn.Select(d => d.Texture));
-            Assert.All(drawn.Take(2), d => Assert.Equal("ColorGradeSingle", d.Technique));
+            Assert.Equal(new[] { "trail", "characters/player_playback/" }, drawn.Select(d => d.Texture));
+            Assert.All(drawn, d => Assert.Equal("ColorGradeSingle", d.Technique));
             Assert.Equal(Matrix.CreateScale(4f) * Matrix.CreateTranslation(10, 20, 0), drawn[1].Matrix);
-            Assert.Null(drawn[2].Effect);
 
             Draw.SpriteBatch.Drawn.Clear();
             CriticalErrorHandler.RenderPlayer(player.Sprite);
