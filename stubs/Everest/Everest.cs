@@ -102,9 +102,6 @@ namespace Celeste.Mod {
 
             public static bool DependencyLoaded(EverestModuleMetadata dep) => TryGetDependency(dep, out _);
 
-            /// <summary>Stand-in metadata lists no dependencies of its own, so this asks for the named mod itself.</summary>
-            public static bool DependenciesLoaded(EverestModuleMetadata meta) => DependencyLoaded(meta);
-
             /// <summary>A loaded mod of that name whose version has the same major part and is at least the one asked for.</summary>
             public static bool TryGetDependency(EverestModuleMetadata dep, out EverestModule module) {
                 module = Modules.FirstOrDefault(m => m.Metadata.Name == dep.Name && m.Metadata.Version.Major == dep.Version.Major && m.Metadata.Version >= dep.Version);
