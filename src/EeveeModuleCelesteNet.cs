@@ -26,12 +26,12 @@ namespace Celeste.Mod.Eevee_Skinmod {
             netPalette.writeColor(config.palette, Math.Min(Math.Max(config.Dash, 0), 4));
             Engine.Graphics.GraphicsDevice.Textures[1] = netPalette.colorGrade;
             FxEeveeNetGrading.CurrentTechnique = FxEeveeNetGrading.Techniques["ColorGrade"];
-            Matrix temp = (Matrix)new DynData<SpriteBatch>(Draw.SpriteBatch)["transformMatrix"];
+            Matrix transformMatrix = (Matrix)new DynData<SpriteBatch>(Draw.SpriteBatch)["transformMatrix"];
             Draw.SpriteBatch.End();
-            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, FxEeveeNetGrading, temp);
+            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, FxEeveeNetGrading, transformMatrix);
             orig(self);
             Draw.SpriteBatch.End();
-            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, null, temp);
+            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, null, transformMatrix);
         }
     }
 }
