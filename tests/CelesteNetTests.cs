@@ -24,7 +24,7 @@ namespace Eevee_Skinmod.Tests {
         }
 
         private static SkinPalette OtherPalette(ModRun run) =>
-            SkinPalette.StringtoColor(run.Settings.paletteList.First(p => p.Key != run.Settings.getList1(run.Settings.InternalOpt)).Value);
+            SkinPalette.StringtoColor(run.Settings.paletteList.First(p => p.Key != run.Settings.getInternalName(run.Settings.InternalOpt)).Value);
 
         private static byte[] Packet(bool enabled, int dash, SkinPalette palette) =>
             DataEeveeConfig.Write(new EeveeConfig { Enabled = enabled, Dash = dash, palette = palette });

@@ -32,12 +32,12 @@ namespace Eevee_Skinmod.Tests {
                 Assert.Equal(Directory.GetFiles(Builtin).Select(Path.GetFileNameWithoutExtension).Order(), s.paletteList.Keys.Order());
                 Assert.Equal(["mine"], s.externalList.Keys);
                 Assert.Equal(["img"], s.createList);
-                Assert.Equal(Dash(Path.Combine(Builtin, s.getList1(s.InternalOpt) + ".yaml")), s.fluff.dash);
+                Assert.Equal(Dash(Path.Combine(Builtin, s.getInternalName(s.InternalOpt) + ".yaml")), s.fluff.dash);
             }
             using (var run = new ModRun(seed: 77)) {
                 EeveeSettings s = run.Settings;
                 Assert.Equal(10, s.paletteList.Count);
-                Assert.Equal("Shiny", s.getList1(s.InternalOpt));
+                Assert.Equal("Shiny", s.getInternalName(s.InternalOpt));
                 Assert.Equal(s.test.dash.Select(Calc.HexToColor), s.fluff.dash);
             }
         }
@@ -135,7 +135,7 @@ namespace Eevee_Skinmod.Tests {
             Directory.Delete(dir, true);
             run.Host.OpenMenu();
             Assert.Equal(0, run.Settings.Selection);
-            Assert.Equal(Dash(Path.Combine(Builtin, run.Settings.getList1(run.Settings.InternalOpt) + ".yaml")), run.Settings.fluff.dash);
+            Assert.Equal(Dash(Path.Combine(Builtin, run.Settings.getInternalName(run.Settings.InternalOpt) + ".yaml")), run.Settings.fluff.dash);
         }
 
         private void Copy(string builtin, string name) => File.Copy(Path.Combine(Builtin, builtin + ".yaml"), Path.Combine(dir, name));
